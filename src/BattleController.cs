@@ -2764,6 +2764,10 @@ public class BattleController : MonoBehaviour
 						Survival.Manager.ProcessNodeResults ();
 					}
 					
+					// The node's coins are banked once, as the fighter shop saves them.
+					Game.Coins += Game.CoinsGained;
+					SecurePrefs.SetInt ("Coins", Game.Coins);
+					
 					Game.Manager.FadeToObject (lifeBars, characterPanel);
 					Game.isCameraReady = false;
 				}
@@ -2772,6 +2776,9 @@ public class BattleController : MonoBehaviour
 			{
 				Game.Manager.FadeToObject (lifeBars, characterPanel);
 				Game.isCameraReady = false;
+				
+				Game.Coins += Game.CoinsGained;
+				SecurePrefs.SetInt ("Coins", Game.Coins);
 				
 				if (HasWon)
 				{
@@ -2795,7 +2802,7 @@ public class BattleController : MonoBehaviour
 							Char.ArcadeLevel++;
 							
 							// Character sheet layout: 0 health, 1 attack, 2 defense, 3 throw, 4..6
-							// their experience, 7 level, 8 locked flag (1 means not unlocked), 9
+							// their experience, 7 level, 8 unlocked flag (1 means unlocked), 9
 							// arcade level.
 							fStats = new float[10];
 							
@@ -2810,7 +2817,7 @@ public class BattleController : MonoBehaviour
 							fStats[5] = Char.DefenseExp;
 							fStats[6] = Char.ThrowExp;
 							
-							fStats[8] = (Char.Unlocked) ? 0 : 1;
+							fStats[8] = (Char.Unlocked) ? 1 : 0;
 							
 							fStats[9] = Char.ArcadeLevel;
 							
@@ -3019,7 +3026,7 @@ public class BattleController : MonoBehaviour
 		fStats[5] = Game.Manager.P1.DefenseExp;
 		fStats[6] = Game.Manager.P1.ThrowExp;
 		
-		fStats[8] = (Game.Manager.P1.Unlocked) ? 0 : 1;
+		fStats[8] = (Game.Manager.P1.Unlocked) ? 1 : 0;
 		
 		fStats[9] = Game.Manager.P1.ArcadeLevel;
 		

@@ -87,7 +87,7 @@ public class Character : MonoBehaviour
             // Player 2 is taken from slot 9, so Characters needs at least ten entries.
             // Random.Range with 1 and 1 always gives level 1.
             Game.Manager.P2 = GenerateCharacter(9, 1, 1);
-            Game.P2Index = 0;
+            Game.P2Index = 9;
         }
     }
     

@@ -129,3 +129,130 @@ public enum NodeType
 	Enemy,
 	Item
 }
+
+/// <summary>
+/// A move in one of a round's three slots. None marks an empty slot; the AI draws each family as a
+/// run of three values (1-3 attacks, 4-6 defends, 7-9 breaks).
+/// </summary>
+[System.Serializable]
+public enum ActionTypes
+{
+	None,
+	Attack,
+	FastAttack,
+	ChargeAttack,
+	Defend,
+	Taunt,
+	Counter,
+	Break,
+	DamageBreak,
+	HealthBreak,
+	Special
+}
+
+/// <summary>
+/// Who acts in a slot and how, as GenerateActionState resolves it. None means no reply step.
+/// </summary>
+[System.Serializable]
+public enum ActionStates
+{
+	None,
+	P1Attack,
+	P1FastAttack,
+	P1ChargeAttack,
+	P1Defend,
+	P1Counter,
+	P1DefendSpecial,
+	P1Throw,
+	P1Special,
+	P1Taunt,
+	P2Attack,
+	P2FastAttack,
+	P2ChargeAttack,
+	P2Defend,
+	P2Counter,
+	P2DefendSpecial,
+	P2Throw,
+	P2Special,
+	P2Taunt,
+	Skip
+}
+
+[System.Serializable]
+public enum BattleStates
+{
+	None,
+	Start,
+	Select,
+	Action,
+	Counter,
+	Bonus,
+	BonusChance,
+	Revive,
+	EndTurn,
+	End
+}
+
+/// <summary>
+/// A fighter's animation groups, each played as the clip of the same name. The battle casts 1-3
+/// plus one to Attack1-Attack3, so those stay at 2-4.
+/// </summary>
+[System.Serializable]
+public enum AnimGroup
+{
+	Idle,
+	Block,
+	Attack1,
+	Attack2,
+	Attack3,
+	BlockFlinch,
+	BlockToIdle,
+	Charge,
+	Dazed,
+	Faint,
+	Fall,
+	FallFlinch,
+	StandUp,
+	Special,
+	Throw,
+	TellAttack,
+	TellBlock,
+	TellBreak
+}
+
+[System.Serializable]
+public enum CharacterType
+{
+	Power,
+	Defense,
+	Speed
+}
+
+[System.Serializable]
+public enum Advantage
+{
+	Normal,
+	Good,
+	Bad
+}
+
+[System.Serializable]
+public enum GameModes
+{
+	Arcade,
+	Story,
+	Survival,
+	Multiplayer
+}
+
+/// <summary>
+/// Indexes DialogueManager.Dialogues, so each state needs a dialogue name there.
+/// </summary>
+[System.Serializable]
+public enum DialogueStates
+{
+	Intro,
+	Chapter1,
+	Chapter2,
+	Finale
+}

@@ -4,7 +4,7 @@ using UnityEngine;
 [System.Serializable]
 public class DialogueAction
 {
-	public EndActions Action;
+	public NodeEndActions Action;
 	public int Parameter;
 }
 

@@ -7,10 +7,10 @@ using UnityEngine;
 /// tracked in ActiveCamera.
 /// </summary>
 [Serializable]
-public class Cam : MonoBehaviour
+public class CameraController : MonoBehaviour
 {
       [NonSerialized]
-      public static Cam Manager;
+      public static CameraController Manager;
       [NonSerialized]
       public static Camera ActiveCamera;
       private Camera P1Attack1Cam;
@@ -32,6 +32,12 @@ public class Cam : MonoBehaviour
             // ActiveCamera must be set before any switch, since every switch disables it first; a
             // null main camera would make switches throw.
             ActiveCamera = Camera.main;
+      }
+      public virtual void Update()
+      {
+            // The battle raises isCameraReady once its fighters and their camera rigs are placed.
+            if (Game.isCameraReady)
+                  Initialize();
       }
       /// <summary>
       /// Looks up all twelve tagged cameras once; a missing tag makes FindWithTag return null and
@@ -187,7 +193,7 @@ public class Cam : MonoBehaviour
       {
             // Fills the static Manager so other scripts can reach this component; logs when none
             // is in the scene.
-            Manager = (Cam)FindObjectOfType(typeof(Cam));
+            Manager = (CameraController)FindObjectOfType(typeof(CameraController));
 
             if (Manager == null)
                   Debug.Log("Could not locate the Camera Manager.");
