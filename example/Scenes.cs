@@ -81,10 +81,21 @@ public static class Scenes
 			if (!target) Console.WriteLine("(nothing called " + words[0] + " is on show)");
 			else if (button != null && !button.enabled) Console.WriteLine("(" + words[0] + " takes no taps now)");
 			else if (Game.Manager && Game.Manager.isUIDisabled) Console.WriteLine("(the UI is waiting for the store)");
-			// As a button's message reaches the script of the panel that holds it.
-			else target.SendMessageUpwards(words[1], argument, SendMessageOptions.RequireReceiver);
+			else
+			{
+				// As a button's message reaches the script of the panel that holds it.
+				while (target.transform.parent != null && !Receives(target, words[1])) target = target.transform.parent.gameObject;
+				target.SendMessage(words[1], argument);
+			}
 		}
 		StandIn.Step(Frame);
+	}
+
+	static bool Receives(GameObject go, string message)
+	{
+		foreach (Component script in go.GetComponents(typeof(MonoBehaviour)))
+			if (script.GetType().GetMethod(message, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) != null) return true;
+		return false;
 	}
 
 	/// <summary>The scene loader: builds the level Application.LoadLevel asked for.</summary>

@@ -152,8 +152,8 @@ namespace UnityEngine
 			if (ps.Length == 1)
 			{
 				Type t = ps[0].ParameterType;
-				if (arg == null || t.IsInstanceOfType(arg)) args = new[] { arg ?? (t.IsValueType ? Activator.CreateInstance(t) : null) };
-				else args = new[] { Convert.ChangeType(arg, t, CultureInfo.InvariantCulture) };
+				try { args = new[] { arg == null ? (t.IsValueType ? Activator.CreateInstance(t) : null) : t.IsInstanceOfType(arg) ? arg : Convert.ChangeType(arg, t, CultureInfo.InvariantCulture) }; }
+				catch (FormatException) { Debug.LogError(name + " of " + b.GetType().Name + " takes a " + t.Name + ", not " + arg); return true; }
 			}
 			try
 			{
@@ -387,6 +387,8 @@ namespace UnityEngine
 		public Component GetComponent(Type type) { return components.FirstOrDefault(c => c && type.IsInstanceOfType(c)); }
 
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
+
+		public Component[] GetComponents(Type type) { return components.Where(c => c && type.IsInstanceOfType(c)).ToArray(); }
 
 		public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string method, object value) { SendMessage(method, value, SendMessageOptions.RequireReceiver); }

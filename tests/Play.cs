@@ -15,7 +15,15 @@ public abstract class Play : IDisposable
 	protected Play()
 	{
 		Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS", save);
+		// The game's statics outlive a level, as they did in the engine; a test starts them anew.
 		Game.Mode = GameModes.Arcade;
+		Game.isConnected = Game.isCameraReady = false;
+		Game.AttackExpGain = Game.DefenseExpGain = Game.BreakExpGain = 0;
+		Game.BattleArena = new BattleArena();
+		Survival.CurrentNodeIndex = 0;
+		Survival.CurrentNodeProgress = 1;
+		BattleController.battleRandom = new System.Random(100);
+		UnityEngine.Random.seed = 7;
 		Scenes.Boot();
 	}
 
@@ -31,10 +39,43 @@ public abstract class Play : IDisposable
 		foreach (string line in lines) Scenes.Input(line);
 	}
 
+	protected static void WaitFor(Func<bool> condition)
+	{
+		for (int frame = 0; frame < 3000 && !condition(); frame++) StandIn.Step(Scenes.Frame);
+		Assert.True(condition());
+	}
+
 	/// <summary>Quits and boots again on the same save.</summary>
 	protected static void Restart()
 	{
 		StandIn.SendApplicationQuit();
 		Scenes.Boot();
+	}
+
+	/// <summary>The battle level, played until the first round's moves are asked for.</summary>
+	protected static BattleController Battle()
+	{
+		Type("HeroTime LoadLevel 3");
+		if (Game.Mode == GameModes.Multiplayer) Type("wait 2", "BattleController OnEnemyReady");
+		WaitFor(() => BattleController.Manager && BattleController.Manager.BattleState == BattleStates.Select);
+		return BattleController.Manager;
+	}
+
+	/// <summary>Sets the enemy's three moves, then taps player one's.</summary>
+	protected static void Round(ActionTypes[] enemy, params string[] taps)
+	{
+		WaitFor(() => BattleController.Manager.BattleState == BattleStates.Select && GameObject.Find("ActionParent"));
+		enemy.CopyTo(BattleController.P2Action, 0);
+		foreach (string tap in taps) Type("ActionParent " + tap);
+	}
+
+	protected static ActionTypes[] Three(ActionTypes move)
+	{
+		return new[] { move, move, move };
+	}
+
+	protected static void WaitForResult()
+	{
+		WaitFor(() => GameObject.Find("characterPanel"));
 	}
 }
