@@ -58,6 +58,7 @@ public abstract class Play : IDisposable
 		Type("HeroTime LoadLevel 3");
 		if (Game.Mode == GameModes.Multiplayer) Type("wait 2", "BattleController OnEnemyReady");
 		WaitFor(() => BattleController.Manager && BattleController.Manager.BattleState == BattleStates.Select);
+		StandIn.Step(Scenes.Frame);
 		return BattleController.Manager;
 	}
 
@@ -72,6 +73,17 @@ public abstract class Play : IDisposable
 	protected static ActionTypes[] Three(ActionTypes move)
 	{
 		return new[] { move, move, move };
+	}
+
+	protected static string Text(string label)
+	{
+		return ((UILabel)GameObject.Find(label).GetComponent(typeof(UILabel))).text;
+	}
+
+	/// <summary>Waits until the turn counter shows that round.</summary>
+	protected static void WaitForRound(int round)
+	{
+		WaitFor(() => Text("TurnCounter") == round.ToString("00"));
 	}
 
 	protected static void WaitForResult()
