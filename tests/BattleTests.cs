@@ -33,10 +33,11 @@ public class BattleTests : Play
 	}
 
 	[Fact]
-	public void ABoughtFighterStaysUnlockedAfterItWins()
+	public void BoughtFightersStayUnlockedAfterTheyWinOrAreBeaten()
 	{
 		Game.Coins = 100;
-		Type("HeroTime LoadLevel 10", "BenHome HomeToAlienList", "AlienList OnItemSelect 1", "AlienList OnCharacterSelect 5", "AlienList OnBuyCharacter");
+		Type("HeroTime LoadLevel 10", "BenHome HomeToAlienList", "AlienList OnItemSelect 0", "AlienList OnCharacterSelect 5", "AlienList OnBuyCharacter", "AlienList OnCharacterSelect 6", "AlienList OnBuyCharacter");
+		Type("HeroTime LoadLevel 2", "EnemySelector OnEnemySelect 6", "LevelSelector OnLevelSelect 1", "CharacterSelector OnSelect 5");
 		Battle();
 		Game.Manager.P2Health = 1;
 		Round(Three(ActionTypes.Break));
@@ -44,8 +45,9 @@ public class BattleTests : Play
 		WaitForResult();
 		Restart();
 
-		Assert.Equal(1, ArrayPrefs.GetFloatArray("Fighter5CharacterSheet")[8]);
-		Assert.True(Character.Manager.Characters[5].Unlocked);
+		Assert.Equal(new float[] { 1, 1 }, new[] { ArrayPrefs.GetFloatArray("Fighter5CharacterSheet")[8], ArrayPrefs.GetFloatArray("Fighter6CharacterSheet")[8] });
+		Assert.True(Character.Manager.Characters[5].Unlocked && Character.Manager.Characters[6].Unlocked);
+		Assert.Equal(2, Character.Manager.Characters[6].ArcadeLevel);
 	}
 
 	[Fact]
