@@ -156,7 +156,7 @@ public static class Scenes
 		text.AddClip(Clip(0.3f, WrapMode.Once, "OnStateEnd", 0.3f), "ScaleOut");
 		battle.P1DamageIndicator.AddComponent<Animation>().AddClip(Clip(1, WrapMode.Once, "OnDamageEnd", 1), "LeftDamageInOut");
 		battle.P2DamageIndicator.AddComponent<Animation>().AddClip(Clip(1, WrapMode.Once, "OnDamageEnd", 1), "RightDamageInOut");
-		Show(go, battle.characterPanel, battle.pauseMenu);
+		Show(go, battle.characterPanel, battle.pauseMenu, battle.SurvivalProgress);
 	}
 
 	/// <summary>Gives every empty UI field of a script a child object of its own, named after the field.</summary>

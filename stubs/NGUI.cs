@@ -10,6 +10,7 @@ public class UIFont : MonoBehaviour { }
 public class UILabel : MonoBehaviour
 {
 	string mText = "";
+	string mShown;
 	public UIFont font;
 
 	public string text
@@ -19,19 +20,28 @@ public class UILabel : MonoBehaviour
 		{
 			if (value == mText) return;
 			mText = value ?? "";
-			if (gameObject.active) Console.WriteLine(name + ": " + mText);
+			if (gameObject.active) mShown = Show(name, mText);
 		}
+	}
+
+	internal static string Show(string name, string value)
+	{
+		Console.WriteLine(name + ": " + value);
+		return value;
 	}
 
 	void OnEnable()
 	{
-		if (mText.Length > 0) Console.WriteLine(name + ": " + mText);
+		if (mText.Length > 0 && mText != mShown) mShown = Show(name, mText);
 	}
+
+	void OnDisable() { mShown = null; }
 }
 
 public class UISprite : MonoBehaviour
 {
 	string mSprite = "";
+	string mShown;
 
 	public string spriteName
 	{
@@ -40,14 +50,16 @@ public class UISprite : MonoBehaviour
 		{
 			if (value == mSprite) return;
 			mSprite = value ?? "";
-			if (gameObject.active) Console.WriteLine(name + ": " + mSprite);
+			if (gameObject.active) mShown = UILabel.Show(name, mSprite);
 		}
 	}
 
 	void OnEnable()
 	{
-		if (mSprite.Length > 0) Console.WriteLine(name + ": " + mSprite);
+		if (mSprite.Length > 0 && mSprite != mShown) mShown = UILabel.Show(name, mSprite);
 	}
+
+	void OnDisable() { mShown = null; }
 
 	// Only the object coming on show prints the sprite; the battle hides and shows sprites every
 	// round and names them as it does.

@@ -359,16 +359,24 @@ namespace UnityEngine
 			{
 				if (selfActive == value) return;
 				selfActive = value;
-				if (asset || destroyed) return;
-				foreach (Component c in components.ToList())
-					if (value) StandIn.Wake(c);
-					else if (c is MonoBehaviour b && b.awoken && b.enabled) StandIn.Call(b, "OnDisable", null);
+				Notify(value);
 			}
 		}
 
+		void Notify(bool value)
+		{
+			if (asset || destroyed || selfActive != value) return;
+			foreach (Component c in components.ToList())
+				if (value) StandIn.Wake(c);
+				else if (c is MonoBehaviour b && b.awoken && b.enabled) StandIn.Call(b, "OnDisable", null);
+		}
+
+		/// <summary>The whole tree changes first; then its scripts hear of it, parents first.</summary>
 		public void SetActiveRecursively(bool state)
 		{
-			foreach (GameObject part in Tree().ToList()) part.active = state;
+			List<GameObject> changed = Tree().Where(part => part.selfActive != state).ToList();
+			foreach (GameObject part in changed) part.selfActive = state;
+			foreach (GameObject part in changed) part.Notify(state);
 		}
 
 		public Animation animation { get { return (Animation)GetComponent(typeof(Animation)); } }
