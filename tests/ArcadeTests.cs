@@ -3,11 +3,6 @@ using Xunit;
 
 public class ArcadeTests : Play
 {
-	static string Text(string label)
-	{
-		return ((UILabel)GameObject.Find(label).GetComponent(typeof(UILabel))).text;
-	}
-
 	[Fact]
 	public void ArcadeWalksFromEnemyToStageAndBackByEscape()
 	{

@@ -90,14 +90,11 @@ public class HomeTests : Play
 
 		Assert.Equal(new[] { "package2", "package0", "promo2", "package0", "package6" }, asked);
 		Assert.False(Game.Manager.isUIDisabled);
-		Assert.Equal("77", ((UILabel)GameObject.Find("Coins").GetComponent(typeof(UILabel))).text);
+		Assert.Equal("77", Text("Coins"));
 	}
 
 	static string[] Texts(string name, string price)
 	{
-		return new[] {
-			((UILabel)GameObject.Find(name).GetComponent(typeof(UILabel))).text,
-			((UILabel)GameObject.Find(price).GetComponent(typeof(UILabel))).text,
-			((UISprite)GameObject.Find("Pic").GetComponent(typeof(UISprite))).spriteName };
+		return new[] { Text(name), Text(price), ((UISprite)GameObject.Find("Pic").GetComponent(typeof(UISprite))).spriteName };
 	}
 }
