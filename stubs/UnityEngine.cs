@@ -15,8 +15,8 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum WrapMode { Default, Once, Loop, ClampForever }
-	public enum KeyCode { None, Escape, Return, Space, Backspace }
+	public enum WrapMode { Once, ClampForever }
+	public enum KeyCode { None, Escape }
 
 	[AttributeUsage(AttributeTargets.Field)]
 	public class HideInInspector : Attribute { }
@@ -230,8 +230,6 @@ namespace UnityEngine
 
 		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
-		public override string ToString() { return name; }
-
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
 		{
 			GameObject source = (GameObject)original;
@@ -326,8 +324,6 @@ namespace UnityEngine
 		internal bool asset, keep, selfActive = true;
 		public string tag = "Untagged";
 		public Transform transform { get; private set; }
-
-		public GameObject() : this("New Game Object") { }
 
 		public GameObject(string name)
 		{
@@ -455,8 +451,6 @@ namespace UnityEngine
 		public override string name { get { return go.name; } set { go.name = value; } }
 
 		public Component GetComponent(Type type) { return go.GetComponent(type); }
-		public T GetComponent<T>() where T : Component { return go.GetComponent<T>(); }
-		public void SendMessage(string method, object value, SendMessageOptions options) { go.SendMessage(method, value, options); }
 	}
 
 	public class Transform : Component
@@ -632,8 +626,7 @@ namespace UnityEngine
 				if (playing == clip && e.time > before && e.time <= time)
 					go.SendMessageUpwards(e.functionName, null, SendMessageOptions.DontRequireReceiver);
 			if (playing != clip || time < clip.length) return;
-			if (clip.wrapMode == WrapMode.Loop) { time -= clip.length; fresh = true; }
-			else if (clip.wrapMode != WrapMode.ClampForever) playing = null;
+			if (clip.wrapMode != WrapMode.ClampForever) playing = null;
 		}
 	}
 
@@ -770,12 +763,9 @@ namespace UnityEngine
 		}
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 		public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { string v = Get(key); return v == null ? defaultValue : int.Parse(v, CultureInfo.InvariantCulture); }
-		public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-		public static float GetFloat(string key) { string v = Get(key); return v == null ? 0 : float.Parse(v, CultureInfo.InvariantCulture); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static string GetString(string key) { return Get(key) ?? ""; }
 	}
