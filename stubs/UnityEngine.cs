@@ -292,13 +292,6 @@ namespace UnityEngine
 				}
 		}
 
-		public static void Destroy(Object o)
-		{
-			if (o is GameObject go) foreach (GameObject part in go.Tree().ToList()) StandIn.Kill(part);
-			else if (o is Component c) { c.destroyed = true; c.go.components.Remove(c); }
-			else if (o != null) o.destroyed = true;
-		}
-
 		/// <summary>Keeps the object (or the component's object) and its children across a level load.</summary>
 		public static void DontDestroyOnLoad(Object o)
 		{
