@@ -7,11 +7,38 @@ using UnityEngine;
 
 public class UIFont : MonoBehaviour { }
 
-public class UILabel : MonoBehaviour
+/// <summary>What labels and sprites share: the value they show prints when it changes on show.</summary>
+public class UIWidget : MonoBehaviour
+{
+	string mShown;
+
+	protected virtual string Shown { get { return ""; } }
+
+	protected void Changed()
+	{
+		if (gameObject.active) Print();
+	}
+
+	void Print()
+	{
+		mShown = Shown;
+		Console.WriteLine(name + ": " + mShown);
+	}
+
+	void OnEnable()
+	{
+		if (Shown.Length > 0 && Shown != mShown) Print();
+	}
+
+	void OnDisable() { mShown = null; }
+}
+
+public class UILabel : UIWidget
 {
 	string mText = "";
-	string mShown;
 	public UIFont font;
+
+	protected override string Shown { get { return mText; } }
 
 	public string text
 	{
@@ -20,28 +47,16 @@ public class UILabel : MonoBehaviour
 		{
 			if (value == mText) return;
 			mText = value ?? "";
-			if (gameObject.active) mShown = Show(name, mText);
+			Changed();
 		}
 	}
-
-	internal static string Show(string name, string value)
-	{
-		Console.WriteLine(name + ": " + value);
-		return value;
-	}
-
-	void OnEnable()
-	{
-		if (mText.Length > 0 && mText != mShown) mShown = Show(name, mText);
-	}
-
-	void OnDisable() { mShown = null; }
 }
 
-public class UISprite : MonoBehaviour
+public class UISprite : UIWidget
 {
 	string mSprite = "";
-	string mShown;
+
+	protected override string Shown { get { return mSprite; } }
 
 	public string spriteName
 	{
@@ -50,16 +65,9 @@ public class UISprite : MonoBehaviour
 		{
 			if (value == mSprite) return;
 			mSprite = value ?? "";
-			if (gameObject.active) mShown = UILabel.Show(name, mSprite);
+			Changed();
 		}
 	}
-
-	void OnEnable()
-	{
-		if (mSprite.Length > 0 && mSprite != mShown) mShown = UILabel.Show(name, mSprite);
-	}
-
-	void OnDisable() { mShown = null; }
 
 	// Only the object coming on show prints the sprite; the battle hides and shows sprites every
 	// round and names them as it does.
