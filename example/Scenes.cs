@@ -151,6 +151,8 @@ public static class Scenes
 		BattleController battle = go.AddComponent<BattleController>();
 		battle.AutoGenerate = true;
 		Fill(battle);
+		// The scripts turn the screen tap on only while a bonus chance is open.
+		battle.BtnScreen.enabled = false;
 		Animation text = battle.BattleTextHolder.gameObject.AddComponent<Animation>();
 		text.AddClip(Clip(1.5f, WrapMode.Once, "OnStateEnd", 1.5f), "BounceInOut");
 		text.AddClip(Clip(0.3f, WrapMode.Once, "OnStateEnd", 0.3f), "ScaleOut");

@@ -97,6 +97,9 @@ public class BattleTests : Play
 		Game.Manager.P2.Health = 100;
 		Game.Manager.P2Health = 100;
 		Round(Three(ActionTypes.Break));
+		// Before a chance opens the screen takes no tap, and the picks go on.
+		Type("BtnScreen OnScreenTap");
+		Assert.Equal(BattleStates.Select, battle.BattleState);
 		Attacks();
 		WaitFor(() => battle.BattleState == BattleStates.BonusChance);
 		Assert.Equal(new[] { "Bonus Attack!", "Tap the screen!" }, new[] { Text("BattleText"), Text("SmallText") });
