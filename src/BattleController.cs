@@ -778,7 +778,9 @@ public class BattleController : MonoBehaviour
 			}
 			else
 			{
-				if (!P1Animator.isAnimating || !P2Animator.isAnimating)
+				// A fight ended while a slot plays never reaches Reset, so a fighter done with its
+				// part of the slot counts as free.
+				if (!P1Animator.isAnimating || !P2Animator.isAnimating || P1Animator.isDone || P2Animator.isDone)
 				{
 					para.Clear ();
 					para.Add ("result", "disconnected");

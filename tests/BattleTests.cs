@@ -187,8 +187,17 @@ public class BattleTests : Play
 
 		Type("wait 12");
 		Assert.NotEqual(ActionTypes.None, BattleController.P1Action[0]);
-		Type("BattleController OnRemoteEnd", "wait 0.5");
+		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
+		Attacks();
+		WhileASlotPlays(battle);
+		Type("BattleController OnRemoteEnd");
+		WaitForResult();
 		Assert.Equal("Match Over", Text("BattleText"));
+	}
+
+	static void WhileASlotPlays(BattleController battle)
+	{
+		WaitFor(() => battle.BattleState == BattleStates.Action && CameraController.ActiveCamera.name.Contains("Attack"));
 	}
 
 	[Fact]
@@ -197,6 +206,9 @@ public class BattleTests : Play
 		Game.Mode = GameModes.Multiplayer;
 		Game.isConnected = true;
 		BattleController battle = Battle();
+		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
+		Attacks();
+		WhileASlotPlays(battle);
 		Game.isConnected = false;
 		WaitForResult();
 
