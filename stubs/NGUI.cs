@@ -10,24 +10,30 @@ public class UIFont : MonoBehaviour { }
 /// <summary>What labels and sprites share: the value they show prints when it changes on show.</summary>
 public class UIWidget : MonoBehaviour
 {
+	string mValue = "";
 	string mShown;
 
-	protected virtual string Shown { get { return ""; } }
-
-	protected void Changed()
+	/// <summary>The label's text or the sprite's name.</summary>
+	protected string Value
 	{
-		if (gameObject.active) Print();
+		get { return mValue; }
+		set
+		{
+			if (value == mValue) return;
+			mValue = value ?? "";
+			if (gameObject.active) Print();
+		}
 	}
 
 	void Print()
 	{
-		mShown = Shown;
+		mShown = mValue;
 		Console.WriteLine(name + ": " + mShown);
 	}
 
 	void OnEnable()
 	{
-		if (Shown.Length > 0 && Shown != mShown) Print();
+		if (mValue.Length > 0 && mValue != mShown) Print();
 	}
 
 	void OnDisable() { mShown = null; }
@@ -35,39 +41,14 @@ public class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-	string mText = "";
 	public UIFont font;
 
-	protected override string Shown { get { return mText; } }
-
-	public string text
-	{
-		get { return mText; }
-		set
-		{
-			if (value == mText) return;
-			mText = value ?? "";
-			Changed();
-		}
-	}
+	public string text { get { return Value; } set { Value = value; } }
 }
 
 public class UISprite : UIWidget
 {
-	string mSprite = "";
-
-	protected override string Shown { get { return mSprite; } }
-
-	public string spriteName
-	{
-		get { return mSprite; }
-		set
-		{
-			if (value == mSprite) return;
-			mSprite = value ?? "";
-			Changed();
-		}
-	}
+	public string spriteName { get { return Value; } set { Value = value; } }
 
 	// Only the object coming on show prints the sprite; the battle hides and shows sprites every
 	// round and names them as it does.

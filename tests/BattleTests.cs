@@ -180,19 +180,24 @@ public class BattleTests : Play
 		Game.Mode = GameModes.Multiplayer;
 		Game.isConnected = true;
 		BattleController battle = Battle();
-		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
-		Attacks();
+		RemoteRound();
 		WaitForRound(2);
 		Assert.True(Game.Manager.P1Health < 30 && Game.Manager.P2Health < 38);
 
 		Type("wait 12");
 		Assert.NotEqual(ActionTypes.None, BattleController.P1Action[0]);
-		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
-		Attacks();
+		RemoteRound();
 		WhileASlotPlays(battle);
 		Type("BattleController OnRemoteEnd");
 		WaitForResult();
 		Assert.Equal("Match Over", Text("BattleText"));
+	}
+
+	/// <summary>The remote player's three fast attacks, then player one's three attacks.</summary>
+	static void RemoteRound()
+	{
+		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
+		Attacks();
 	}
 
 	static void WhileASlotPlays(BattleController battle)
@@ -206,8 +211,7 @@ public class BattleTests : Play
 		Game.Mode = GameModes.Multiplayer;
 		Game.isConnected = true;
 		BattleController battle = Battle();
-		Type("BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack", "BattleController OnEnemyFastAttack");
-		Attacks();
+		RemoteRound();
 		WhileASlotPlays(battle);
 		Game.isConnected = false;
 		WaitForResult();
