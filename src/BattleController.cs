@@ -428,7 +428,7 @@ public class BattleController : MonoBehaviour
 		if (!EnemyReady && !PlayerReady)
 			return;
 		
-		if (PlayerReady && !EnemyReady)
+		if (!PlayerReady || !EnemyReady)
 			return;
 		
 		BattleText.text = RoundText + " 1";

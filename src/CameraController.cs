@@ -26,12 +26,15 @@ public class CameraController : MonoBehaviour
       private Camera P2IntroCam;
       private Camera P2SpecialCam;
       private bool Initialized;
+      // Camera.main can miss the main camera while it is disabled, so it is kept once found.
+      private Camera MainCamera;
 
       public virtual void Start()
       {
             // ActiveCamera must be set before any switch, since every switch disables it first; a
             // null main camera would make switches throw.
-            ActiveCamera = Camera.main;
+            MainCamera = Camera.main;
+            ActiveCamera = MainCamera;
       }
       public virtual void Update()
       {
@@ -143,17 +146,15 @@ public class CameraController : MonoBehaviour
             }
       }
       /// <summary>
-      /// Restores Camera.main as the only active camera; does nothing before Initialize has run.
+      /// Restores the main camera as the only active camera; does nothing before Initialize has run.
       /// </summary>
       public virtual void OpenMain()
       {
             if (!Initialized) return;
 
             ActiveCamera.enabled = false;
-            // This assumes Camera.main still resolves to the main camera even while it is
-            // disabled.
-            Camera.main.enabled = true;
-            ActiveCamera = Camera.main;
+            MainCamera.enabled = true;
+            ActiveCamera = MainCamera;
       }
       /// <summary>
       /// Intro sequence of about nine seconds: three on the main view, three on player 1's intro

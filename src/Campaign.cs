@@ -176,9 +176,8 @@ public class Campaign : MonoBehaviour
 			{
 				Values = ArrayPrefs.GetFloatArray("Mission" + i + "NodesUnlocked");
 				
-				// Reads as many entries as the mission has nodes. If nodes were added after a
-				// save, the stored array is shorter and this index runs past its end.
-				for(int n = 0; n < Missions[i].Nodes.Length; n++)
+				// Nodes added after a save are not in the stored array and keep their defaults.
+				for(int n = 0; n < Missions[i].Nodes.Length && n < Values.Length; n++)
 					Missions[i].Nodes[n].Unlocked = ( Values[n] == 1 ) ? true : false;
 			}
 			
@@ -193,7 +192,7 @@ public class Campaign : MonoBehaviour
 			{
 				Values = ArrayPrefs.GetFloatArray("Mission" + i + "NodesFinished");
 				
-				for(int n = 0; n < Missions[i].Nodes.Length; n++)
+				for(int n = 0; n < Missions[i].Nodes.Length && n < Values.Length; n++)
 					Missions[i].Nodes[n].Finished = ( Values[n] == 1 ) ? true : false;
 			}
 		}

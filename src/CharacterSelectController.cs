@@ -34,6 +34,7 @@ public class CharacterSelectController : MonoBehaviour
 	private Localization loc;
 	public string LevelPrefix = "Level";
 	public string HealthPrefix = "Health";
+	private string LevelKey, HealthKey;
 
 	// Use this for initialization
 	public virtual void Start ()
@@ -52,13 +53,13 @@ public class CharacterSelectController : MonoBehaviour
 		
 		if(Game.Mode == GameModes.Multiplayer)
 		{
+			isReady = false;	
+			
 			if(isRemoteReady)
 			{
 				OnSelect(0);
 				UpdatePanel();
 			}
-			
-			isReady = false;	
 		}
 		else
 		{
@@ -91,13 +92,13 @@ public class CharacterSelectController : MonoBehaviour
 			P2Name.font = (UIFont)go.GetComponent(typeof(UIFont));
 		}
 		
-		// Once replaced, HealthPrefix holds the translated text, so a later call looks that text
-		// up as its key.
-		string s1 = loc.Get(HealthPrefix);
+		// The prefixes are replaced by their translation, so the keys are kept for the next call.
+		if(HealthKey == null) { HealthKey = HealthPrefix; LevelKey = LevelPrefix; }
+		string s1 = loc.Get(HealthKey);
 		if(s1!=HealthPrefix)
 			HealthPrefix = s1;
 		
-		string s2 = loc.Get(LevelPrefix);
+		string s2 = loc.Get(LevelKey);
 			if(s2!=LevelPrefix)
 			LevelPrefix = s2 ;
 		

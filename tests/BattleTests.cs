@@ -193,6 +193,17 @@ public class BattleTests : Play
 		Assert.Equal("Match Over", Text("BattleText"));
 	}
 
+	[Fact]
+	public void MultiplayerAnnouncesTheFirstRoundOnceBothSidesAreReady()
+	{
+		Game.Mode = GameModes.Multiplayer;
+		Game.isConnected = true;
+		Type("HeroTime LoadLevel 3", "BattleController OnEnemyReady", "wait 0.5");
+		Assert.NotEqual("Round 1", Text("BattleText"));
+		Type("wait 1");
+		Assert.Equal("Round 1", Text("BattleText"));
+	}
+
 	/// <summary>The remote player's three fast attacks, then player one's three attacks.</summary>
 	static void RemoteRound()
 	{

@@ -21,6 +21,13 @@ public class StoryTests : Play
 
 		Assert.True(Campaign.Manager.Missions[1].Unlocked);
 		Assert.Equal(new[] { false, true }, new[] { Campaign.Manager.Missions[1].Nodes[0].Finished, Campaign.Manager.Missions[1].Nodes[1].Finished });
+
+		// A save from before a mission gained a node still loads; the new node keeps its default.
+		StandIn.SendApplicationQuit();
+		ArrayPrefs.SetFloatArray("Mission0NodesFinished", new float[] { 1 });
+		Scenes.Boot();
+		Assert.Equal(new[] { true, false }, new[] { Campaign.Manager.Missions[0].Nodes[0].Finished, Campaign.Manager.Missions[0].Nodes[1].Finished });
+		Assert.True(Campaign.Manager.Missions[1].Unlocked && Campaign.Manager.Missions[1].Nodes[1].Finished);
 	}
 
 	[Fact]
