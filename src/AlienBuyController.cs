@@ -113,13 +113,8 @@ public class AlienBuyController : MonoBehaviour
 			// Selecting character 0 and buying unlocks and saves every character.
 			if(Game.P1Index == 0)
 			{
-				foreach(object item in Character.Manager.Characters)
+				foreach(CharacterSheet cs in Character.Manager.Characters)
 				{
-					object obj = item;
-					// Characters may hold untyped entries, so each is coerced to CharacterSheet
-					// first.
-					if(!(obj is CharacterSheet)) obj = Boo.Lang.Runtime.RuntimeServices.Coerce(obj, typeof(CharacterSheet));
-					CharacterSheet cs = (CharacterSheet)obj;
 					cs.Unlocked = true;
 					// Saved layout: 0-6 stats and experience, 7 level, 8 unlocked flag (1), 9
 					// arcade level.

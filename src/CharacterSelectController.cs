@@ -240,7 +240,7 @@ public class CharacterSelectController : MonoBehaviour
 		   !float.TryParse(hash[4], out throwVal))
 			return;
 		
-		if(charIndex < 0 || charIndex >= ((ICollection)Character.Manager.Characters).Count)
+		if(charIndex < 0 || charIndex >= Character.Manager.Characters.Length)
 			return;
 		
 		// Adjust Character Stats
