@@ -42,7 +42,7 @@ public class AlienBuyController : MonoBehaviour
 		// current font.
 		if(loadfontname != "DlgFont" && this.Name.font.name != loadfontname)
 		{
-			GameObject thefont = (GameObject)Resources.Load((("Fonts/") + (loadfontname)));
+			GameObject thefont = (GameObject)Resources.Load("Fonts/" + loadfontname);
 			this.Name.font = (UIFont)thefont.GetComponent(typeof(UIFont));
 			this.Price.font = (UIFont)thefont.GetComponent(typeof(UIFont));
 			this.Desc.font = (UIFont)thefont.GetComponent(typeof(UIFont));
@@ -86,8 +86,7 @@ public class AlienBuyController : MonoBehaviour
 		// Index 0 gets no callout sound.
 		if(iVal > 0)
 		{
-			AudioClip calloutClip = null;
-			calloutClip = (AudioClip)Resources.Load((("Audio/Callouts/") + (Game.Manager.P1.Name)));
+			AudioClip calloutClip = (AudioClip)Resources.Load("Audio/Callouts/" + Game.Manager.P1.Name);
 			if(calloutClip)
 			{
 				Audio.PlaySound(calloutClip, false);
@@ -129,7 +128,7 @@ public class AlienBuyController : MonoBehaviour
 					vals[6] = cs.ThrowExp;
 					vals[8] = 1;
 					vals[9] = cs.ArcadeLevel;
-					ArrayPrefs.SetFloatArray((cs.Name + "CharacterSheet"), vals);
+					ArrayPrefs.SetFloatArray(cs.Name + "CharacterSheet", vals);
 				}
 			}
 			else
@@ -147,7 +146,7 @@ public class AlienBuyController : MonoBehaviour
 				vals[6] = cs.ThrowExp;
 				vals[8] = 1;
 				vals[9] = cs.ArcadeLevel;
-				ArrayPrefs.SetFloatArray((cs.Name + "CharacterSheet"), vals);
+				ArrayPrefs.SetFloatArray(cs.Name + "CharacterSheet", vals);
 			}
 		}
 		else

@@ -36,7 +36,7 @@ public class ArcadeController : MonoBehaviour
 		string loadfontname = loc.Get("DlgFont");
 		if(loadfontname != "DlgFont" && this.charName.font.name != loadfontname)
 		{
-			GameObject thefont = (GameObject)Resources.Load((("Fonts/") + (loadfontname)));
+			GameObject thefont = (GameObject)Resources.Load("Fonts/" + loadfontname);
 			this.charName.font = (UIFont)thefont.GetComponent(typeof(UIFont));
 		}
 
@@ -55,7 +55,7 @@ public class ArcadeController : MonoBehaviour
 
 	public virtual void OnEnemySelect(int iVal)
 	{
-		Debug.Log(("Selecting ") + (Character.Manager.Characters[iVal].Name));
+		Debug.Log("Selecting " + Character.Manager.Characters[iVal].Name);
 		Game.P2Index = iVal;
 		Game.Manager.P2 = Character.Manager.GetCharacter(iVal);
 

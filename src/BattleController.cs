@@ -319,18 +319,16 @@ public class BattleController : MonoBehaviour
 		// original z scale keeps a prefab that is already flipped from being flipped back.
 		if (P2.transform.localScale.z == 1) {
 			P2.transform.localScale = new Vector3 (-1, -1, -1);
-			int z = -180;
 			var rotation = P2.transform.rotation;
 			var eulerAngles = rotation.eulerAngles;
-			eulerAngles.z = z;
+			eulerAngles.z = -180;
 			rotation.eulerAngles = eulerAngles;
 			P2.transform.rotation = rotation;
 		} else {
 			P2.transform.localScale = Vector3.one;
-			int z = 0;
 			var rotation = P2.transform.rotation;
 			var eulerAngles = rotation.eulerAngles;
-			eulerAngles.z = z;
+			eulerAngles.z = 0;
 			rotation.eulerAngles = eulerAngles;
 			P2.transform.rotation = rotation;
 		}
@@ -663,7 +661,7 @@ public class BattleController : MonoBehaviour
                         specialCounter = Time.time;
                     }
                     else
-                        specialCounter += Time.deltaTime * 1;
+                        specialCounter += Time.deltaTime;
                 }
             }
             else
@@ -1973,13 +1971,11 @@ public class BattleController : MonoBehaviour
 
 	/// <summary>
 	/// Resolves slot iVal into who acts first (Game.ActionState) and who replies, if anyone
-	/// (Game.CounterState). The returned value is always the default ActionStates. Callers must
-	/// read the Game arrays instead.
+	/// (Game.CounterState). The returned value is always ActionStates.None. Callers must read
+	/// the Game arrays instead.
 	/// </summary>
 	public ActionStates GenerateActionState (int iVal)
 	{
-        ActionStates state = new ActionStates();
-
         // Checked only once the third slot is known. A special met by three defends in a row is
         // fully absorbed. Only slot 0 is rewritten, and Action then jumps straight to EndTurn
         // after a DefendSpecial.
@@ -1992,7 +1988,7 @@ public class BattleController : MonoBehaviour
 			{
 				Game.ActionState[0] = ActionStates.P2DefendSpecial;
 				Game.CounterState[0] = ActionStates.None;
-				return state;
+				return ActionStates.None;
 			}
 			
 			if (P2Action[0] == ActionTypes.Special &&
@@ -2002,7 +1998,7 @@ public class BattleController : MonoBehaviour
 			{
 				Game.ActionState[0] = ActionStates.P1DefendSpecial;
 				Game.CounterState[0] = ActionStates.None;
-				return state;
+				return ActionStates.None;
 			}
 		}
 		
@@ -2391,7 +2387,7 @@ public class BattleController : MonoBehaviour
 				break;
 		}
 		
-		return state;
+		return ActionStates.None;
 	}
 	
 	public void OnSpecial ()
@@ -3014,8 +3010,7 @@ public class BattleController : MonoBehaviour
 			Game.Manager.P1.Health = Game.Manager.P1.baseHealth + (Game.Manager.P1.Level * Game.Manager.P1.hpModifier - 20);
 		}
 		
-		float[] fStats = null;
-		fStats = new float[10];
+		float[] fStats = new float[10];
 		
 		fStats[7] = Game.Manager.P1.Level;
 		

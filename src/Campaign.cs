@@ -127,16 +127,15 @@ public class Campaign : MonoBehaviour
 
 			// One buffer is reused for both arrays. This works only if SetFloatArray stores the
 			// values before the array is written again.
-			float[] Values = null;
-			Values = new float[Missions[i].Nodes.Length];
+			float[] Values = new float[Missions[i].Nodes.Length];
 
 			for(int n = 0; n < Missions[i].Nodes.Length; n++)
-				Values[n] = Missions[i].Nodes[n].Unlocked == false ? 0 : 1;
+				Values[n] = Missions[i].Nodes[n].Unlocked ? 1 : 0;
 			
 			ArrayPrefs.SetFloatArray("Mission" + i + "NodesUnlocked", Values);
 			
 			for(int n = 0; n < Missions[i].Nodes.Length; n++)
-				Values[n] = Missions[i].Nodes[n].Finished == false ? 0 : 1;
+				Values[n] = Missions[i].Nodes[n].Finished ? 1 : 0;
 			
 			ArrayPrefs.SetFloatArray("Mission" + i + "NodesFinished", Values);
 			
@@ -168,7 +167,7 @@ public class Campaign : MonoBehaviour
 			if(!SecurePrefs.HasKey("Mission" + i + "NodesUnlocked"))
 			{
 				for(int n = 0; n < Missions[i].Nodes.Length; n++)
-					Values[n] = Missions[i].Nodes[n].Unlocked == false ? 0 : 1;
+					Values[n] = Missions[i].Nodes[n].Unlocked ? 1 : 0;
 				
 				ArrayPrefs.SetFloatArray("Mission" + i + "NodesUnlocked", Values);
 			}
@@ -178,13 +177,13 @@ public class Campaign : MonoBehaviour
 				
 				// Nodes added after a save are not in the stored array and keep their defaults.
 				for(int n = 0; n < Missions[i].Nodes.Length && n < Values.Length; n++)
-					Missions[i].Nodes[n].Unlocked = ( Values[n] == 1 ) ? true : false;
+					Missions[i].Nodes[n].Unlocked = Values[n] == 1;
 			}
 			
 			if(!SecurePrefs.HasKey("Mission" + i + "NodesFinished"))
 			{
 				for(int n = 0; n < Missions[i].Nodes.Length; n++)
-					Values[n] = Missions[i].Nodes[n].Finished == false ? 0 : 1;
+					Values[n] = Missions[i].Nodes[n].Finished ? 1 : 0;
 				
 				ArrayPrefs.SetFloatArray("Mission" + i + "NodesFinished", Values);
 			}
@@ -193,7 +192,7 @@ public class Campaign : MonoBehaviour
 				Values = ArrayPrefs.GetFloatArray("Mission" + i + "NodesFinished");
 				
 				for(int n = 0; n < Missions[i].Nodes.Length && n < Values.Length; n++)
-					Missions[i].Nodes[n].Finished = ( Values[n] == 1 ) ? true : false;
+					Missions[i].Nodes[n].Finished = Values[n] == 1;
 			}
 		}
 	}

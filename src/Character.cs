@@ -37,14 +37,13 @@ public class Character : MonoBehaviour
 				Values[04] = 0;
 				Values[05] = 0;
 				Values[06] = 0;
-				Values[08] = ( item.Unlocked == false ) ? 0 : 1;
+				Values[08] = item.Unlocked ? 1 : 0;
 				Values[09] = 1;
 				
 				//then save them to the registry
 				ArrayPrefs.SetFloatArray(item.Name + "CharacterSheet", Values);
 			}
 			
-			Values = new float[10];
 			Values = ArrayPrefs.GetFloatArray(item.Name + "CharacterSheet");
 			item.Level = (int)Values[7];
 			item.Health = (int)Values[0];
@@ -58,7 +57,7 @@ public class Character : MonoBehaviour
 			// An unlock can only be added from the save. A character unlocked in the inspector
 			// stays unlocked whatever the save says.
 			if(!item.Unlocked)
-				item.Unlocked = ( Values[8] == 1 ) ? true : false;
+				item.Unlocked = Values[8] == 1;
 			item.ArcadeLevel = (int)Values[9];
 			
 			//Then add them to the CharList library
@@ -93,11 +92,7 @@ public class Character : MonoBehaviour
     
     public virtual CharacterSheet GetCharacter(int iVal)
     {
-        CharacterSheet temp = null;                         //Put away a temporary variable
-        
-        temp = Characters[iVal];
-        
-        return temp;
+        return Characters[iVal];
     }
     
     /// <summary>

@@ -199,9 +199,8 @@ public class CharacterSelectController : MonoBehaviour
 
 		UpdatePanel();	
 		
-		AudioClip audio = null;
 		// The callout clip must be named exactly after the fighter; a missing clip plays nothing.
-		audio = (AudioClip)Resources.Load("Audio/Callouts/" + Game.Manager.P1.Name);
+		AudioClip audio = (AudioClip)Resources.Load("Audio/Callouts/" + Game.Manager.P1.Name);
 		if(audio) 	Audio.PlaySound(audio, false);
 		
 		

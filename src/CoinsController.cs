@@ -48,8 +48,7 @@ public class CoinsController : MonoBehaviour
 		// bought.
 		if(!Application.isEditor)
 	        {
-				Hashtable cargo = new Hashtable();
-				cargo = Muneris.Muneris.GetCargo();
+				Hashtable cargo = Muneris.Muneris.GetCargo();
 				
 				if(cargo != null){
 					// The promotion is on only when the cargo value's text is exactly "1".
