@@ -591,52 +591,52 @@ public class BattleController : MonoBehaviour
 			
 			// Hidden enemy moves are shown only during selection. Foresight reveals the first N
 			// slots.
-			bool dif = HideActions;
+			bool hidden = HideActions;
 			
-			if (dif && Game.Manager.P1.Foresight > 0)
-				dif = i >= Game.Manager.P1.Foresight;
+			if (hidden && Game.Manager.P1.Foresight > 0)
+				hidden = i >= Game.Manager.P1.Foresight;
 			
 			// Player 2 Action Slots
 			switch (P2Action[i]) {
 			case ActionTypes.Attack:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconChargeAttack";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconChargeAttack";
 				break;
 			case ActionTypes.FastAttack:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconFastAttack";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconFastAttack";
 				break;
 			case ActionTypes.ChargeAttack:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconNormalAttack";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "AttackSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconNormalAttack";
 				break;
 			case ActionTypes.Defend:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconBlock";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconBlock";
 				break;
 			case ActionTypes.Taunt:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconTaunt";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconTaunt";
 				break;
 			case ActionTypes.Counter:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconCounter";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "DefenseSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconCounter";
 				break;
 			case ActionTypes.Break:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconBreak";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconBreak";
 				break;
 			case ActionTypes.DamageBreak:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconDamageBreak";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconDamageBreak";
 				break;
 			case ActionTypes.HealthBreak:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconHealthBreak";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "BreakSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "IconHealthBreak";
 				break;
 			case ActionTypes.Special:
-				P2ActionSlotBG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "SpecialSlotBG";
-				P2ActionSlotFG[i].spriteName = (dif && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "SpecialSlotFG";
+				P2ActionSlotBG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotBG" : "SpecialSlotBG";
+				P2ActionSlotFG[i].spriteName = (hidden && BattleState == BattleStates.Select) ? "HiddenSlotFG" : "SpecialSlotFG";
 				break;
 			}
 			
@@ -683,7 +683,7 @@ public class BattleController : MonoBehaviour
 	/// </summary>
 	public IEnumerator CheckStates ()
 	{
-		int rndSeed;
+		int attackNumber;
 		
 		var para = new Hashtable ();
 		
@@ -869,21 +869,21 @@ public class BattleController : MonoBehaviour
 				switch (Game.BonusState)
 				{
 					case ActionStates.P1Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						break;
 					case ActionStates.P1FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						break;
 					case ActionStates.P1ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						break;
 					case ActionStates.P2Attack:
@@ -907,7 +907,7 @@ public class BattleController : MonoBehaviour
 					case ActionStates.P2Defend:
 						CameraController.Manager.OpenMain ();
 						// Random.Range with ints gives 2, 3 or 4. These are the same values the
-						// attack cases reach through rndSeed + 1.
+						// attack cases reach through attackNumber + 1.
 						P1Animator.PlayGroup ((AnimGroup)Random.Range (2, 5));
 						Game.P2SpecialGained = 1;
 					break;
@@ -928,19 +928,19 @@ public class BattleController : MonoBehaviour
 						P2Animator.PlayGroup (AnimGroup.Idle);
 						break;
 					case ActionStates.P2Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						break;
 					case ActionStates.P2FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						break;
 					case ActionStates.P2ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						break;
 					
 					case ActionStates.P1Defend:
@@ -1042,28 +1042,28 @@ public class BattleController : MonoBehaviour
 				switch (Game.ActionState[ActionStateIndex])
 				{
 					case ActionStates.P1Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						// Casting rndSeed + 1 assumes the attack animation groups follow each
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						// Casting attackNumber + 1 assumes the attack animation groups follow each
 						// other, so 1..3 map to successive attack animations. The camera index
-						// uses the same seed.
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						// uses the same number.
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						// Experience is banked per action type here and only converted into stats
 						// by AllocateExp after a win.
 						Game.AttackExpGain += ExpGain;
 						break;
 					case ActionStates.P1FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						Game.AttackExpGain += ExpGain;
 						break;
 					case ActionStates.P1ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						Game.AttackExpGain += ExpGain;
 						break;
@@ -1194,19 +1194,19 @@ public class BattleController : MonoBehaviour
 					break;
 					
 					case ActionStates.P2Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					case ActionStates.P2FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					case ActionStates.P2ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					
 					case ActionStates.P2Defend:
@@ -1340,23 +1340,23 @@ public class BattleController : MonoBehaviour
 				switch (Game.CounterState[ActionStateIndex])
 				{
 					case ActionStates.P1Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						Game.AttackExpGain += ExpGain;
 						break;
 					case ActionStates.P1FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						Game.AttackExpGain += ExpGain;
 						break;
 					case ActionStates.P1ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 1);
-						P1Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 1);
+						P1Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 						Game.P2DamageTaken = Game.Manager.P1.Attack;
 						Game.AttackExpGain += ExpGain;
 						break;
@@ -1473,19 +1473,19 @@ public class BattleController : MonoBehaviour
 					break;
 					
 					case ActionStates.P2Attack:
-						rndSeed = 1;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 1;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					case ActionStates.P2FastAttack:
-						rndSeed = 2;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 2;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					case ActionStates.P2ChargeAttack:
-						rndSeed = 3;
-						CameraController.Manager.OnCamera (rndSeed, 2);
-						P2Animator.PlayGroup ((AnimGroup)rndSeed + 1);
+						attackNumber = 3;
+						CameraController.Manager.OnCamera (attackNumber, 2);
+						P2Animator.PlayGroup ((AnimGroup)attackNumber + 1);
 					break;
 					
 					case ActionStates.P2Defend:
@@ -1815,13 +1815,13 @@ public class BattleController : MonoBehaviour
 			P2Action[ActionIndex] = ActionTypes.Special;
 		else
 		{
-			// roll picks the move family and roll3 decides whether to play a telegraph animation.
-			// Random.Range with ints excludes the upper bound, so (1,4), (4,7) and (7,10) each
-			// give three consecutive enum values. These are paired with the TellAttack, TellBlock
-			// and TellBreak hints. A roll of exactly 0 fails the "> 0" tests and falls into the
-			// last family.
+			// roll picks the move family and tellRoll decides whether to play a telegraph
+			// animation. Random.Range with ints excludes the upper bound, so (1,4), (4,7) and
+			// (7,10) each give three consecutive enum values. These are paired with the TellAttack,
+			// TellBlock and TellBreak hints. A roll of exactly 0 fails the "> 0" tests and falls
+			// into the last family.
 			roll = Random.value;
-			var roll3 = Random.Range (0.0f, 1.0f);
+			var tellRoll = Random.Range (0.0f, 1.0f);
 			ActionTypes generated = ActionTypes.None;
 			
 			switch (Game.Manager.P2.Type)
@@ -1834,19 +1834,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.3f)
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 						else if (roll > 0.3f && roll <= 0.6f)
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 					}
@@ -1855,19 +1855,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.25f)
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 						else if (roll > 0.25f && roll <= 0.5f)
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.15f)
+							if (tellRoll <= 0.15f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 					}
@@ -1880,19 +1880,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.3f)
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 						else if (roll > 0.3f && roll <= 0.6f)
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 					}
@@ -1901,19 +1901,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.25f)
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 						else if (roll > 0.25f && roll <= 0.5f)
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.15f)
+							if (tellRoll <= 0.15f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 					}
@@ -1925,19 +1925,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.3f)
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 						else if (roll > 0.3f && roll <= 0.6f)
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 					}
@@ -1946,19 +1946,19 @@ public class BattleController : MonoBehaviour
 						if (roll > 0 && roll <= 0.25f)
 						{
 							generated = (ActionTypes)Random.Range (1, 4);
-							if (roll3 <= 0.05f)
+							if (tellRoll <= 0.05f)
 								P2Animator.PlayGroup (AnimGroup.TellAttack);
 						}
 						else if (roll > 0.25f && roll <= 0.5f)
 						{
 							generated = (ActionTypes)Random.Range (4, 7);
-							if (roll3 <= 0.1f)
+							if (tellRoll <= 0.1f)
 								P2Animator.PlayGroup (AnimGroup.TellBlock);
 						}
 						else
 						{
 							generated = (ActionTypes)Random.Range (7, 10);
-							if (roll3 <= 0.15f)
+							if (tellRoll <= 0.15f)
 								P2Animator.PlayGroup (AnimGroup.TellBreak);
 						}
 					}

@@ -108,15 +108,15 @@ public class Character : MonoBehaviour
         thisCharacter.Level = Random.Range(minLevel, maxLevel);
         thisCharacter.Health = thisCharacter.baseHealth + (thisCharacter.Level * thisCharacter.hpModifier - 20);
 
-        float tempMod1 = Mathf.InverseLerp(0, 12, thisCharacter.baseAttack);
-        float tempMod2 = Mathf.InverseLerp(0, 12, thisCharacter.baseDefense);
-        float tempMod3 = Mathf.InverseLerp(0, 12, thisCharacter.baseThrow);
+        float attackMod = Mathf.InverseLerp(0, 12, thisCharacter.baseAttack);
+        float defenseMod = Mathf.InverseLerp(0, 12, thisCharacter.baseDefense);
+        float throwMod = Mathf.InverseLerp(0, 12, thisCharacter.baseThrow);
 
         int StatPoints = thisCharacter.Level * 6 + 6;
 
-        thisCharacter.Attack = (StatPoints) * tempMod1;
-        thisCharacter.Defense = (StatPoints) * tempMod2;
-        thisCharacter.Throw = (StatPoints) * tempMod3;
+        thisCharacter.Attack = StatPoints * attackMod;
+        thisCharacter.Defense = StatPoints * defenseMod;
+        thisCharacter.Throw = StatPoints * throwMod;
 
         thisCharacter.Foresight = 0;
         thisCharacter.ReviveHealth = 0;

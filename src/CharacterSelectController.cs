@@ -225,18 +225,18 @@ public class CharacterSelectController : MonoBehaviour
 		if(sVal == null)
 			return;
 		
-		string[] hash = sVal.Split(","[0]);
-		if(hash.Length < 6)
+		string[] fields = sVal.Split(',');
+		if(fields.Length < 6)
 			return;
 		
 		int charIndex, level, health;
 		float attack, defense, throwVal;
-		if(!int.TryParse(hash[5], out charIndex) ||
-		   !int.TryParse(hash[0], out level) ||
-		   !int.TryParse(hash[1], out health) ||
-		   !float.TryParse(hash[2], out attack) ||
-		   !float.TryParse(hash[3], out defense) ||
-		   !float.TryParse(hash[4], out throwVal))
+		if(!int.TryParse(fields[5], out charIndex) ||
+		   !int.TryParse(fields[0], out level) ||
+		   !int.TryParse(fields[1], out health) ||
+		   !float.TryParse(fields[2], out attack) ||
+		   !float.TryParse(fields[3], out defense) ||
+		   !float.TryParse(fields[4], out throwVal))
 			return;
 		
 		if(charIndex < 0 || charIndex >= Character.Manager.Characters.Length)
@@ -258,9 +258,9 @@ public class CharacterSelectController : MonoBehaviour
 		
 		UpdatePanel();	
 		
-		Hashtable hash2 = new Hashtable();
-		hash2.Add("selected",Game.Manager.P2.Name);
-		Muneris.AppEvent.AppEvents.Report("Enemy Select",hash2);
+		Hashtable hash = new Hashtable();
+		hash.Add("selected",Game.Manager.P2.Name);
+		Muneris.AppEvent.AppEvents.Report("Enemy Select",hash);
 		
 	}
 	

@@ -78,17 +78,17 @@ public class CharacterSheet{
 
         // A base stat is mapped onto 0..12 and clamped to 0..1. For example, baseAttack 6 gives
         // 0.5.
-        float tempMod1 = Mathf.InverseLerp(0, 12, this.baseAttack);
-        float tempMod2 = Mathf.InverseLerp(0, 12, this.baseDefense);
-        float tempMod3 = Mathf.InverseLerp(0, 12, this.baseThrow);
+        float attackMod = Mathf.InverseLerp(0, 12, this.baseAttack);
+        float defenseMod = Mathf.InverseLerp(0, 12, this.baseDefense);
+        float throwMod = Mathf.InverseLerp(0, 12, this.baseThrow);
 
         // Level 3 gives 24 points, and with a mod of 0.5 that is 12 attack. Each stat scales
         // separately, so the points are not split between stats.
         int StatPoints = CS.Level * 6 + 6;
 
-        CS.Attack = (StatPoints) * tempMod1;
-        CS.Defense = (StatPoints) * tempMod2;
-        CS.Throw = (StatPoints) * tempMod3;
+        CS.Attack = StatPoints * attackMod;
+        CS.Defense = StatPoints * defenseMod;
+        CS.Throw = StatPoints * throwMod;
 
         CS.Speed = this.Speed;
         CS.Luck = this.Luck;
