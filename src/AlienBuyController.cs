@@ -115,19 +115,18 @@ public class AlienBuyController : MonoBehaviour
 				foreach(CharacterSheet cs in Character.Manager.Characters)
 				{
 					cs.Unlocked = true;
-					// Saved layout: 0-6 stats and experience, 7 level, 8 unlocked flag (1), 9
-					// arcade level.
+					// Saved in the order of Stats; 1 in Unlocked means unlocked.
 					vals = new float[10];
-					vals[7] = cs.Level;
-					vals[0] = cs.Health;
-					vals[1] = cs.Attack;
-					vals[2] = cs.Defense;
-					vals[3] = cs.Throw;
-					vals[4] = cs.AttackExp;
-					vals[5] = cs.DefenseExp;
-					vals[6] = cs.ThrowExp;
-					vals[8] = 1;
-					vals[9] = cs.ArcadeLevel;
+					vals[(int)Stats.Level] = cs.Level;
+					vals[(int)Stats.Health] = cs.Health;
+					vals[(int)Stats.Attack] = cs.Attack;
+					vals[(int)Stats.Defense] = cs.Defense;
+					vals[(int)Stats.Throw] = cs.Throw;
+					vals[(int)Stats.AttackExp] = cs.AttackExp;
+					vals[(int)Stats.DefenseExp] = cs.DefenseExp;
+					vals[(int)Stats.ThrowExp] = cs.ThrowExp;
+					vals[(int)Stats.Unlocked] = 1;
+					vals[(int)Stats.ArcadeLevel] = cs.ArcadeLevel;
 					ArrayPrefs.SetFloatArray(cs.Name + "CharacterSheet", vals);
 				}
 			}
@@ -136,16 +135,16 @@ public class AlienBuyController : MonoBehaviour
 				Character.Manager.Characters[Game.P1Index].Unlocked = true;
 				CharacterSheet cs = Character.Manager.Characters[Game.P1Index];
 				vals = new float[10];
-				vals[7] = cs.Level;
-				vals[0] = cs.Health;
-				vals[1] = cs.Attack;
-				vals[2] = cs.Defense;
-				vals[3] = cs.Throw;
-				vals[4] = cs.AttackExp;
-				vals[5] = cs.DefenseExp;
-				vals[6] = cs.ThrowExp;
-				vals[8] = 1;
-				vals[9] = cs.ArcadeLevel;
+				vals[(int)Stats.Level] = cs.Level;
+				vals[(int)Stats.Health] = cs.Health;
+				vals[(int)Stats.Attack] = cs.Attack;
+				vals[(int)Stats.Defense] = cs.Defense;
+				vals[(int)Stats.Throw] = cs.Throw;
+				vals[(int)Stats.AttackExp] = cs.AttackExp;
+				vals[(int)Stats.DefenseExp] = cs.DefenseExp;
+				vals[(int)Stats.ThrowExp] = cs.ThrowExp;
+				vals[(int)Stats.Unlocked] = 1;
+				vals[(int)Stats.ArcadeLevel] = cs.ArcadeLevel;
 				ArrayPrefs.SetFloatArray(cs.Name + "CharacterSheet", vals);
 			}
 		}

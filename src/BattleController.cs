@@ -2799,25 +2799,23 @@ public class BattleController : MonoBehaviour
 						{
 							Char.ArcadeLevel++;
 							
-							// Character sheet layout: 0 health, 1 attack, 2 defense, 3 throw, 4..6
-							// their experience, 7 level, 8 unlocked flag (1 means unlocked), 9
-							// arcade level.
+							// Saved in the order of Stats; 1 in Unlocked means unlocked.
 							fStats = new float[10];
 							
-							fStats[7] = Char.Level;
+							fStats[(int)Stats.Level] = Char.Level;
 							
-							fStats[0] = Char.Health;
-							fStats[1] = Char.Attack;
-							fStats[2] = Char.Defense;
-							fStats[3] = Char.Throw;
+							fStats[(int)Stats.Health] = Char.Health;
+							fStats[(int)Stats.Attack] = Char.Attack;
+							fStats[(int)Stats.Defense] = Char.Defense;
+							fStats[(int)Stats.Throw] = Char.Throw;
 							
-							fStats[4] = Char.AttackExp;
-							fStats[5] = Char.DefenseExp;
-							fStats[6] = Char.ThrowExp;
+							fStats[(int)Stats.AttackExp] = Char.AttackExp;
+							fStats[(int)Stats.DefenseExp] = Char.DefenseExp;
+							fStats[(int)Stats.ThrowExp] = Char.ThrowExp;
 							
-							fStats[8] = (Char.Unlocked) ? 1 : 0;
+							fStats[(int)Stats.Unlocked] = Char.Unlocked ? 1 : 0;
 							
-							fStats[9] = Char.ArcadeLevel;
+							fStats[(int)Stats.ArcadeLevel] = Char.ArcadeLevel;
 							
 							ArrayPrefs.SetFloatArray (Char.Name + "CharacterSheet", fStats);
 						}
@@ -2831,20 +2829,20 @@ public class BattleController : MonoBehaviour
 						
 						fStats = new float[10];
 							
-						fStats[7] = Char.Level;
+						fStats[(int)Stats.Level] = Char.Level;
 						
-						fStats[0] = Char.Health;
-						fStats[1] = Char.Attack;
-						fStats[2] = Char.Defense;
-						fStats[3] = Char.Throw;
+						fStats[(int)Stats.Health] = Char.Health;
+						fStats[(int)Stats.Attack] = Char.Attack;
+						fStats[(int)Stats.Defense] = Char.Defense;
+						fStats[(int)Stats.Throw] = Char.Throw;
 						
-						fStats[4] = Char.AttackExp;
-						fStats[5] = Char.DefenseExp;
-						fStats[6] = Char.ThrowExp;
+						fStats[(int)Stats.AttackExp] = Char.AttackExp;
+						fStats[(int)Stats.DefenseExp] = Char.DefenseExp;
+						fStats[(int)Stats.ThrowExp] = Char.ThrowExp;
 						
-						fStats[8] = 1;
+						fStats[(int)Stats.Unlocked] = 1;
 						
-						fStats[9] = Char.ArcadeLevel;
+						fStats[(int)Stats.ArcadeLevel] = Char.ArcadeLevel;
 						
 						ArrayPrefs.SetFloatArray (Char.Name + "CharacterSheet", fStats);
 						
@@ -3012,20 +3010,20 @@ public class BattleController : MonoBehaviour
 		
 		float[] fStats = new float[10];
 		
-		fStats[7] = Game.Manager.P1.Level;
+		fStats[(int)Stats.Level] = Game.Manager.P1.Level;
 		
-		fStats[0] = Game.Manager.P1.Health;
-		fStats[1] = Game.Manager.P1.Attack;
-		fStats[2] = Game.Manager.P1.Defense;
-		fStats[3] = Game.Manager.P1.Throw;
+		fStats[(int)Stats.Health] = Game.Manager.P1.Health;
+		fStats[(int)Stats.Attack] = Game.Manager.P1.Attack;
+		fStats[(int)Stats.Defense] = Game.Manager.P1.Defense;
+		fStats[(int)Stats.Throw] = Game.Manager.P1.Throw;
 		
-		fStats[4] = Game.Manager.P1.AttackExp;
-		fStats[5] = Game.Manager.P1.DefenseExp;
-		fStats[6] = Game.Manager.P1.ThrowExp;
+		fStats[(int)Stats.AttackExp] = Game.Manager.P1.AttackExp;
+		fStats[(int)Stats.DefenseExp] = Game.Manager.P1.DefenseExp;
+		fStats[(int)Stats.ThrowExp] = Game.Manager.P1.ThrowExp;
 		
-		fStats[8] = (Game.Manager.P1.Unlocked) ? 1 : 0;
+		fStats[(int)Stats.Unlocked] = Game.Manager.P1.Unlocked ? 1 : 0;
 		
-		fStats[9] = Game.Manager.P1.ArcadeLevel;
+		fStats[(int)Stats.ArcadeLevel] = Game.Manager.P1.ArcadeLevel;
 		
 		ArrayPrefs.SetFloatArray (Game.Manager.P1.Name + "CharacterSheet", fStats);
 	}

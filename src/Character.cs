@@ -29,36 +29,36 @@ public class Character : MonoBehaviour
 				Values = new float[10];
 				
 				//Save the base stats for this character
-				Values[07] = 1;
-				Values[00] = item.baseHealth;
-				Values[01] = item.baseAttack;
-				Values[02] = item.baseDefense;
-				Values[03] = item.baseThrow;
-				Values[04] = 0;
-				Values[05] = 0;
-				Values[06] = 0;
-				Values[08] = item.Unlocked ? 1 : 0;
-				Values[09] = 1;
+				Values[(int)Stats.Level] = 1;
+				Values[(int)Stats.Health] = item.baseHealth;
+				Values[(int)Stats.Attack] = item.baseAttack;
+				Values[(int)Stats.Defense] = item.baseDefense;
+				Values[(int)Stats.Throw] = item.baseThrow;
+				Values[(int)Stats.AttackExp] = 0;
+				Values[(int)Stats.DefenseExp] = 0;
+				Values[(int)Stats.ThrowExp] = 0;
+				Values[(int)Stats.Unlocked] = item.Unlocked ? 1 : 0;
+				Values[(int)Stats.ArcadeLevel] = 1;
 				
 				//then save them to the registry
 				ArrayPrefs.SetFloatArray(item.Name + "CharacterSheet", Values);
 			}
 			
 			Values = ArrayPrefs.GetFloatArray(item.Name + "CharacterSheet");
-			item.Level = (int)Values[7];
-			item.Health = (int)Values[0];
-			item.Attack = Values[1];
-			item.Defense = Values[2];
-			item.Throw = Values[3];
-			item.AttackExp = Values[4];
-			item.DefenseExp = Values[5];
-			item.ThrowExp = Values[6];
+			item.Level = (int)Values[(int)Stats.Level];
+			item.Health = (int)Values[(int)Stats.Health];
+			item.Attack = Values[(int)Stats.Attack];
+			item.Defense = Values[(int)Stats.Defense];
+			item.Throw = Values[(int)Stats.Throw];
+			item.AttackExp = Values[(int)Stats.AttackExp];
+			item.DefenseExp = Values[(int)Stats.DefenseExp];
+			item.ThrowExp = Values[(int)Stats.ThrowExp];
 			
 			// An unlock can only be added from the save. A character unlocked in the inspector
 			// stays unlocked whatever the save says.
 			if(!item.Unlocked)
-				item.Unlocked = Values[8] == 1;
-			item.ArcadeLevel = (int)Values[9];
+				item.Unlocked = Values[(int)Stats.Unlocked] == 1;
+			item.ArcadeLevel = (int)Values[(int)Stats.ArcadeLevel];
 			
 			//Then add them to the CharList library
 			CharList[item.Name] = item;
