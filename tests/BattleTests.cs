@@ -22,7 +22,7 @@ public class BattleTests : Play
 		Assert.Equal("HP: 0", Text("P2HP"));
 		Assert.Equal(new float[] { 30, 5, 5, 6, 0.5f, 0, 0, 1, 1, 1 }, ArrayPrefs.GetFloatArray("Fighter0CharacterSheet"));
 		float[] beaten = ArrayPrefs.GetFloatArray("Fighter9CharacterSheet");
-		Assert.Equal(new float[] { 1, 2 }, new[] { beaten[8], beaten[9] });
+		Assert.Equal(new float[] { 1, 2 }, new[] { beaten[(int)Stats.Unlocked], beaten[(int)Stats.ArcadeLevel] });
 		Assert.True(Game.BattleArena.Unlocked);
 		Assert.Equal(new[] { 10, 10, 1 }, new[] { Game.Coins, SecurePrefs.GetInt("Coins"), PlayerPrefs.GetInt("BattlesCompleted") });
 
@@ -45,7 +45,7 @@ public class BattleTests : Play
 		WaitForResult();
 		Restart();
 
-		Assert.Equal(new float[] { 1, 1 }, new[] { ArrayPrefs.GetFloatArray("Fighter5CharacterSheet")[8], ArrayPrefs.GetFloatArray("Fighter6CharacterSheet")[8] });
+		Assert.Equal(new float[] { 1, 1 }, new[] { ArrayPrefs.GetFloatArray("Fighter5CharacterSheet")[(int)Stats.Unlocked], ArrayPrefs.GetFloatArray("Fighter6CharacterSheet")[(int)Stats.Unlocked] });
 		Assert.True(Character.Manager.Characters[5].Unlocked && Character.Manager.Characters[6].Unlocked);
 		Assert.Equal(2, Character.Manager.Characters[6].ArcadeLevel);
 	}
@@ -62,7 +62,7 @@ public class BattleTests : Play
 		Assert.Equal("You Lose", Text("BattleText"));
 		Assert.False(BattleController.HasWon);
 		Assert.False(Game.BattleArena.Unlocked);
-		Assert.Equal(0, ArrayPrefs.GetFloatArray("Fighter9CharacterSheet")[8]);
+		Assert.Equal(0, ArrayPrefs.GetFloatArray("Fighter9CharacterSheet")[(int)Stats.Unlocked]);
 	}
 
 	[Fact]
