@@ -491,7 +491,7 @@ public class BattleController : MonoBehaviour
 		{
 			// The sprite name carries the pip count, for example "P1Special2". Sprites exist only
 			// for 1..3.
-			P1SpecialBar.spriteName = "P1Special" + Game.Manager.P1Special + string.Empty;
+			P1SpecialBar.spriteName = "P1Special" + Game.Manager.P1Special;
 			P1SpecialBar.enabled = true;
 		}
 		else
@@ -507,7 +507,7 @@ public class BattleController : MonoBehaviour
 		
 		if (Game.Manager.P2Special > 0)
 		{
-			P2SpecialBar.spriteName = "P2Special" + Game.Manager.P2Special + string.Empty;
+			P2SpecialBar.spriteName = "P2Special" + Game.Manager.P2Special;
 			P2SpecialBar.enabled = true;
 		}
 		else
